@@ -1,0 +1,277 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using ChiseDrive;
+using ChiseDrive.Graphics;
+
+namespace GunsLoaded.UserInterface
+{
+    class GUI
+    {
+        const float GUIFadeSpeed = 30;
+        
+        Color TextGuiColor = Color.Wheat;
+        public Color BaseGuiColor { get; set; }
+        public Color DimmedGuiColor { get; set; }
+
+        ContentManager content = null;
+
+        Rectangle mainhudrect = Rectangle.Empty;
+
+        Sprite2D mainhud = null;
+        public Vector2 Crosshair { set { crosshair.Center = value; } }
+        Sprite2D crosshair = null;
+        Sprite2D[] missileicons = null;
+        SpriteBar2D missilebar = null;
+        Vector2 missilebarlocation;
+        SpriteBar2D bulletbar = null;
+        Vector2 bulletbarlocation;
+        SpriteBar2D throttlebar = null;
+        Vector2 throttlebarlocation;
+        SpriteBar2D boostbar = null;
+        Vector2 booostbarlocation;
+
+        SpriteLabel2D missilelabel = null;
+        SpriteLabel2D bulletlabel = null;
+        SpriteLabel2D throttlelabel = null;
+        SpriteLabel2D boostlabel = null;
+
+        // Constructor
+        public GUI(ChiseDriveGame game)
+        {
+            BaseGuiColor = Color.Blue;
+            DimmedGuiColor = Color.DarkSlateBlue;
+            content = game.Content;
+                        
+            mainhud = new Sprite2D(content, "Interface/mainhudbackground");
+            mainhud.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            mainhud.Center = new Vector2(game.Settings.PreferredWidth / 2.0f, game.Settings.PreferredHeight / 2.0f);
+            mainhud.Color = BaseGuiColor;
+
+            mainhudrect = mainhud.DrawRectangle;
+            int padding = 20;
+
+            mainhudrect.X += padding;
+            mainhudrect.Y += padding;
+            mainhudrect.Width -= padding * 2;
+            mainhudrect.Height -= padding * 2;
+
+            crosshair = new Sprite2D(content, "Interface/crosshair");
+            crosshair.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            crosshair.Color = BaseGuiColor;
+
+            missilebar = new SpriteBar2D(content, "Interface/sidebar", SpriteBar2D.Direction.VERTICAL_UP);
+            missilebar.Length = 650;
+            missilebarlocation = new Vector2(mainhudrect.X + GUIFadeSpeed, mainhudrect.Y + (mainhudrect.Height / 2));
+            missilebar.Center = missilebarlocation;
+            missilebar.Color = BaseGuiColor;
+            missilebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            bulletbar = new SpriteBar2D(content, "Interface/sidebar", SpriteBar2D.Direction.VERTICAL_UP);
+            bulletbar.Length = 650;
+            bulletbarlocation = new Vector2(mainhudrect.X + mainhudrect.Width - GUIFadeSpeed, mainhudrect.Y + (mainhudrect.Height / 2));
+            bulletbar.Center = bulletbarlocation;
+            bulletbar.Color = BaseGuiColor;
+            bulletbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            throttlebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.HORIZONTAL_RIGHT);
+            throttlebar.Length = 300;
+            throttlebarlocation = new Vector2(mainhudrect.X + (mainhudrect.Width / 2), 680);
+            throttlebar.Center = throttlebarlocation;
+            throttlebar.Color = BaseGuiColor;
+            throttlebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            boostbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.HORIZONTAL_RIGHT);
+            boostbar.Length = 300;
+            booostbarlocation = new Vector2(mainhudrect.X + (mainhudrect.Width / 2), 40);
+            boostbar.Center = booostbarlocation;
+            boostbar.Color = BaseGuiColor;
+            boostbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            missilelabel = new SpriteLabel2D("Missiles", content, "Fonts/Calibri");
+            missilelabel.Vertical = true;
+            missilelabel.Center = missilebarlocation;
+            missilelabel.Color = TextGuiColor;
+            missilelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            bulletlabel = new SpriteLabel2D("Guns", content, "Fonts/Calibri");
+            bulletlabel.Vertical = true;
+            bulletlabel.Center = bulletbarlocation;
+            bulletlabel.Color = TextGuiColor;
+            bulletlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            throttlelabel = new SpriteLabel2D("Throttle", content, "Fonts/Calibri");
+            throttlelabel.Center = throttlebarlocation;
+            throttlelabel.Color = TextGuiColor;
+            throttlelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            boostlabel = new SpriteLabel2D("Boost", content, "Fonts/Calibri");
+            boostlabel.Center = booostbarlocation;
+            boostlabel.Color = TextGuiColor;
+            boostlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+        }
+
+        public void Dispose()
+        {
+            mainhud.Dispose();
+            crosshair.Dispose();
+
+            foreach (Sprite2D icon in missileicons)
+            {
+                icon.Dispose();
+            }
+
+            missilebar.Dispose();
+            bulletbar.Dispose();
+            throttlebar.Dispose();
+            boostbar.Dispose();
+
+            missilelabel.Dispose();
+            bulletlabel.Dispose();
+            throttlelabel.Dispose();
+            boostlabel.Dispose();
+        }
+
+        public void FadeOut()
+        {
+            mainhud.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            crosshair.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+
+            foreach (Sprite2D icon in missileicons)
+            {
+                icon.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            }
+
+            missilebar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            bulletbar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            throttlebar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            boostbar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+
+            missilelabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            bulletlabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            throttlelabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            boostlabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+        }
+
+        public void FadeIn()
+        {
+            mainhud.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            crosshair.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            foreach (Sprite2D icon in missileicons)
+            {
+                icon.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            }
+
+            missilebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            bulletbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            throttlebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            boostbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+
+            missilelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            bulletlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            throttlelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            boostlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+        }
+
+
+        public void SetupMissiles(int max)
+        {
+            missileicons = new Sprite2D[max];
+
+            float wx = missilebarlocation.X;
+            float wy = missilebarlocation.Y + (38 * max);
+
+            for (int i = 0; i < max; i++)
+            {
+                missileicons[i] = new Sprite2D(content, "Interface/missileicon");
+                missileicons[i].Center = new Vector2(wx, wy - (32 + 79 * i));
+                missileicons[i].Color = DimmedGuiColor;
+                missileicons[i].FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            }
+        }
+
+        public void SetLoadedMissiles(int count)
+        {
+            if(missileicons == null)
+            {
+                throw new Exception("Please Call SetupMissiles prior to calling SetLoadedMissiles");
+            }
+
+            for(int i=0;i<missileicons.Length;i++)
+            {
+                if (i < count)
+                {
+                    missileicons[i].Color = BaseGuiColor;
+                }
+                else
+                {
+                    missileicons[i].Color = DimmedGuiColor;
+                }
+            }
+
+            if(count == 0)
+            {
+                missilelabel.Label = "Missiles - Empty";
+            }
+            else
+            {
+                missilelabel.Label = "Missiles";
+            }
+        }
+
+        public void SetLoadedBullets( float percent )
+        {
+            bulletbar.Percent = percent;
+            if(percent == 0)
+            {
+                bulletlabel.Label = "Guns - Empty";
+            }
+            else
+            {
+                bulletlabel.Label = "Guns";
+            }
+        }
+
+        public void SetThrottlePosition(float percent)
+        {
+            throttlebar.Percent = percent;
+        }
+
+        public void SetBoostValue(float percent)
+        {
+            if(percent == 1)
+            {
+                boostlabel.Label = "Boost - Ready";    
+            }
+            else
+            {
+                boostlabel.Label = "Boost - Charging";
+            }
+
+            boostbar.Percent = percent;
+        }
+
+        public void Update(ChiseDrive.Time elapsed)
+        {
+            mainhud.Update(elapsed);
+            crosshair.Update(elapsed);
+
+            foreach (Sprite2D icon in missileicons)
+            {
+                icon.Update(elapsed);
+            }
+
+            missilebar.Update(elapsed);
+            bulletbar.Update(elapsed);
+            throttlebar.Update(elapsed);
+            boostbar.Update(elapsed);
+
+            missilelabel.Update(elapsed);
+            bulletlabel.Update(elapsed);
+            throttlelabel.Update(elapsed);
+            boostlabel.Update(elapsed);
+        }
+    }
+}
