@@ -2,9 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ChiseDrive;
 using ChiseDrive.Units;
-using ChiseDrive.Graphics.Renderers;
-using ChiseDrive.Units.Systems;
-using GunsLoadedDataTypes;
 
 namespace GunsLoaded.GunsUnits
 {

@@ -1,8 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using ChiseDrive;
-using ChiseDrive.Interface;
-using ChiseDrive.Interface.Huds;
 using MathHelper = Microsoft.Xna.Framework.MathHelper;
 
 namespace GunsLoaded.GunsUnits

@@ -1,10 +1,5 @@
 using System;
 using ChiseDrive;
-using ChiseDrive.ChiseMath;
-using ChiseDrive.Interface;
-using ChiseDrive.Interface.Server;
-using ChiseDrive.Interface.Huds;
-using ChiseDrive.IO;
 using ChiseDrive.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

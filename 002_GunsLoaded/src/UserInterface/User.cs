@@ -11,9 +11,7 @@ using ChiseDrive.Input;
 using ChiseDrive.Graphics;
 using ChiseDrive.Units;
 using ChiseDrive.Physics;
-using ChiseDrive.Physics.BoundingObjects;
 using ChiseDrive.Cameras;
-using Input = ChiseDrive.Input.Input;
 using Timer = ChiseDrive.Timer;
 
 
@@ -415,23 +413,23 @@ namespace GunsLoaded.UserInterface
 			
 			switch (e.type)
 			{
-				case EventSystem.EventType.Drag1:	SpawnAvailable(dragonfly, screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.SinWave);		break;
-				case EventSystem.EventType.Drag2:	SpawnAvailable(dragonfly, screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.StraightAhead);	break;
-				case EventSystem.EventType.Drag3:	SpawnAvailable(dragonfly, screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.ToBackThenOff);	break;
-				case EventSystem.EventType.Mud:		SpawnAvailable(mudraker,  screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.Bounce);		break;
-				case EventSystem.EventType.Bomb:	SpawnAvailable(bomber,    screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.Bomber);	break;
-				case EventSystem.EventType.Laser:	SpawnAvailable(laser,    screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.Fixed);		break;
+				case EventSystem.EventType.SpawnDragonfly:	SpawnAvailable(dragonfly, screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.SinWave);		break;
+				case EventSystem.EventType.SpawnDragonflyD:	SpawnAvailable(dragonfly, screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.StraightAhead);	break;
+				case EventSystem.EventType.SpawnDragonflyS:	SpawnAvailable(dragonfly, screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.ToBackThenOff);	break;
+				case EventSystem.EventType.SpawnMudraker:		SpawnAvailable(mudraker,  screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.Bounce);		break;
+				case EventSystem.EventType.SpawnBomber:	SpawnAvailable(bomber,    screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.Bomber);	break;
+				case EventSystem.EventType.SpawnLaser:	SpawnAvailable(laser,    screenposition + e.spawnPoint, Vector3.Left, Fighter.FlightPattern.Fixed);		break;
 				
 				case EventSystem.EventType.EndScroll: scrollDone = true; break;
 				
-				case EventSystem.EventType.Carrier: SpawnAvailable(carrier,  screenposition + e.spawnPoint, Vector3.Right, Fighter.FlightPattern.Capital);	break;
-				case EventSystem.EventType.Cruiser: SpawnAvailable(cruiser,  screenposition + e.spawnPoint, Vector3.Right, Fighter.FlightPattern.Capital);		break;
+				case EventSystem.EventType.SpawnBackgroundCarrier: SpawnAvailable(carrier,  screenposition + e.spawnPoint, Vector3.Right, Fighter.FlightPattern.Capital);	break;
+				case EventSystem.EventType.SpawnBackgroundGunship: SpawnAvailable(cruiser,  screenposition + e.spawnPoint, Vector3.Right, Fighter.FlightPattern.Capital);		break;
 				
-				case EventSystem.EventType.Cruiser2: cruiserGunship.Spawn(screenposition + e.spawnPoint, ship.Unit, false, false); break;
+				case EventSystem.EventType.SpawnCruiserGunship: cruiserGunship.Spawn(screenposition + e.spawnPoint, ship.Unit, false, false); break;
 				
-				case EventSystem.EventType.Saucer: warship.Spawn(screenposition + e.spawnPoint, ship.Unit, true, false); break;
+				case EventSystem.EventType.SpawnSaucer: warship.Spawn(screenposition + e.spawnPoint, ship.Unit, true, false); break;
 				
-				case EventSystem.EventType.Spire: station.Spawn(screenposition + e.spawnPoint, ship.Unit, false, true); break;
+				case EventSystem.EventType.SpawnStation: station.Spawn(screenposition + e.spawnPoint, ship.Unit, false, true); break;
 				case EventSystem.EventType.None: break;
 			}
 		}
