@@ -1,0 +1,123 @@
+// Runs the game as the program does, a frame at a time, with the controller the tests script.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ChiseDrive.Input;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GunsLoaded.Tests
+{
+    static class Run
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static readonly MethodInfo update = typeof(Game).GetMethod("Update", Any);
+        static GamePadState pad = new GamePadState();
+        static TimeSpan total;
+
+        /// <summary>
+        /// A new game on its own empty storage folder, run until the title menu shows.
+        /// </summary>
+        public static GunsLoaded Start(string storage = null)
+        {
+            Environment.SetEnvironmentVariable("GUNSLOADED_STORAGE", storage ?? NewFolder());
+            ControlPad.Device = index => index == PlayerIndex.One ? pad : new GamePadState();
+            pad = Pad();
+            GunsLoaded game = new GunsLoaded();
+            game.RunOneFrame();
+            game.Step(5);
+            return game;
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "gunsloaded-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static void Step(this GunsLoaded game, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                TimeSpan frame = TimeSpan.FromSeconds(1.0 / 60.0);
+                total += frame;
+                update.Invoke(game, new object[] { new GameTime(total, frame) });
+            }
+        }
+
+        static GamePadState Pad(Buttons buttons = 0, Vector2 left = default, float leftTrigger = 0f, float rightTrigger = 0f)
+        {
+            return new GamePadState(new GamePadThumbSticks(left, Vector2.Zero), new GamePadTriggers(leftTrigger, rightTrigger), new GamePadButtons(buttons), new GamePadDPad());
+        }
+
+        /// <summary>
+        /// Pushes a button on pad One for a frame, lets go, and runs a few frames.
+        /// </summary>
+        public static void Press(this GunsLoaded game, Buttons button)
+        {
+            pad = Pad(button);
+            game.Step(1);
+            pad = Pad();
+            game.Step(3);
+        }
+
+        public static void Push(this GunsLoaded game, Vector2 stick)
+        {
+            pad = Pad(0, stick);
+            game.Step(1);
+            pad = Pad();
+            game.Step(3);
+        }
+
+        /// <summary>
+        /// Holds the stick and triggers for the given frames.
+        /// </summary>
+        public static void Hold(this GunsLoaded game, int frames, Vector2 stick = default, float leftTrigger = 0f, float rightTrigger = 0f)
+        {
+            pad = Pad(0, stick, leftTrigger, rightTrigger);
+            game.Step(frames);
+            pad = Pad();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            Type type = owner as Type ?? owner.GetType();
+            for (; type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, Any);
+                if (field != null)
+                    return (T)field.GetValue(owner is Type ? null : owner);
+                PropertyInfo property = type.GetProperty(name, Any);
+                if (property != null)
+                    return (T)property.GetValue(owner is Type ? null : owner);
+            }
+            throw new MissingMemberException(owner.ToString(), name);
+        }
+
+        public static void Set(object owner, string name, object value)
+        {
+            Type type = owner as Type ?? owner.GetType();
+            type.GetField(name, Any).SetValue(owner is Type ? null : owner, value);
+        }
+
+        public static UserInterface.GunsMenu Menu(this GunsLoaded game) { return Field<UserInterface.GunsMenu>(game, "CurrentMenu"); }
+
+        public static UserInterface.GunsMenu.Screen Screen(this GunsLoaded game) { return Field<UserInterface.GunsMenu.Screen>(game.Menu(), "current"); }
+
+        public static List<object> Buttons(this GunsLoaded game) { return Field<IList>(game.Menu(), "Buttons").Cast<object>().ToList(); }
+
+        public static string[] Labels(this GunsLoaded game) { return game.Buttons().Select(b => Field<ChiseDrive.Graphics.SpriteLabel2D>(b, "Text").Label).ToArray(); }
+
+        public static string Highlighted(this GunsLoaded game)
+        {
+            return Field<ChiseDrive.Graphics.SpriteLabel2D>(game.Buttons()[Field<int>(game.Menu(), "selected")], "Text").Label;
+        }
+    }
+}
