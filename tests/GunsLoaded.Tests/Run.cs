@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using ChiseDrive.Input;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -24,9 +25,13 @@ namespace GunsLoaded.Tests
         /// <summary>
         /// A new game on its own empty storage folder, run until the title menu shows.
         /// </summary>
-        public static GunsLoaded Start(string storage = null)
+        public static GunsLoaded Start(string storage = null, string gamertag = null)
         {
             Environment.SetEnvironmentVariable("GUNSLOADED_STORAGE", storage ?? NewFolder());
+            Field<IList>(Gamer.SignedInGamers, "gamers").Clear();
+            Environment.SetEnvironmentVariable("GUNSLOADED_GAMERTAG", gamertag);
+            if (gamertag != null)
+                Guide.ShowSignIn(1, true);
             ControlPad.Device = index => index == PlayerIndex.One ? pad : new GamePadState();
             pad = Pad();
             GunsLoaded game = new GunsLoaded();
@@ -84,6 +89,34 @@ namespace GunsLoaded.Tests
             pad = Pad(0, stick, leftTrigger, rightTrigger);
             game.Step(frames);
             pad = Pad();
+        }
+
+        /// <summary>
+        /// Plays as a pilot would: flies toward the given height and holds the guns down, with a
+        /// missile every second, until done answers true or the frames run out.
+        /// </summary>
+        public static void Fly(this GunsLoaded game, int frames, float height, Func<bool> done = null)
+        {
+            GunsUnits.Fighter ship = game.Ship();
+            for (int i = 0; i < frames && (done == null || !done()); i++)
+                game.Hold(1, new Vector2(0f, MathHelper.Clamp((height - ship.Position.Y) / 20f + (float)Math.Sin(i / 40.0) * 0.5f, -1f, 1f)), i % 60 == 0 ? 0.5f : 0f, 1f);
+        }
+
+        public static object User(this GunsLoaded game) { return Field<object>(game, "user"); }
+
+        public static GunsUnits.Fighter Ship(this GunsLoaded game) { return Field<GunsUnits.Fighter>(game.User(), "ship"); }
+
+        /// <summary>
+        /// Title, Play, the first mission, and Ok where the guest screen asks.
+        /// </summary>
+        public static GunsLoaded StartLoneWolf(string gamertag = "Iceman", string storage = null)
+        {
+            GunsLoaded game = Start(storage, gamertag);
+            game.Press(Microsoft.Xna.Framework.Input.Buttons.A);
+            game.Press(Microsoft.Xna.Framework.Input.Buttons.A);
+            if (gamertag == null)
+                game.Press(Microsoft.Xna.Framework.Input.Buttons.A);
+            return game;
         }
 
         public static T Field<T>(object owner, string name)
