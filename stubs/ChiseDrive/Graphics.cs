@@ -114,7 +114,8 @@ namespace ChiseDrive.Graphics
     }
 
     /// <summary>
-    /// A bar drawn from its texture, stretched to Length and filled to Percent.
+    /// A bar drawn from its texture, stretched to Length and filled to Percent; Scale sets its
+    /// thickness.
     /// </summary>
     public class SpriteBar2D : Sprite2D
     {
@@ -160,8 +161,8 @@ namespace ChiseDrive.Graphics
             get
             {
                 return direction == Direction.VERTICAL_UP
-                    ? new Vector2(texture.Width * Scale.X, Length * Scale.Y)
-                    : new Vector2(Length * Scale.X, texture.Height * Scale.Y);
+                    ? new Vector2(texture.Width * Scale.X, Length)
+                    : new Vector2(Length, texture.Height * Scale.Y);
             }
         }
 

@@ -148,6 +148,11 @@ namespace GunsLoaded.Tests
 
         public static string[] Labels(this GunsLoaded game) { return game.Buttons().Select(b => Field<ChiseDrive.Graphics.SpriteLabel2D>(b, "Text").Label).ToArray(); }
 
+        public static string[] Texts(this GunsLoaded game)
+        {
+            return Field<IList>(game.Menu(), "ScreenComponents").OfType<ChiseDrive.Graphics.SpriteLabel2D>().Select(l => l.Label).ToArray();
+        }
+
         public static string Highlighted(this GunsLoaded game)
         {
             return Field<ChiseDrive.Graphics.SpriteLabel2D>(game.Buttons()[Field<int>(game.Menu(), "selected")], "Text").Label;
