@@ -32,8 +32,7 @@ namespace ChiseDrive.Storage
 
         string PathOn(StorageDevice storage)
         {
-            using (StorageContainer container = storage.OpenContainer(title))
-                return Path.Combine(container.Path, name);
+            return Path.Combine(storage.OpenContainer(title).Path, name);
         }
 
         public bool TryRead(StorageDevice storage)

@@ -174,12 +174,10 @@ namespace ChiseDrive.Units
         public Vector3 Position { get { return Point.Position; } }
         public Quaternion Rotation { get { return Point.Rotation; } set { Point.Rotation = value; } }
         public Matrix PositionRotation { get { return Point.PositionRotation; } }
-
-        public virtual void Update(Time elapsed) { }
     }
 
     /// <summary>
-    /// A moving part such as a gun barrel that spins up toward SpinRate.
+    /// A moving part such as a gun barrel, with the spin it is set to.
     /// </summary>
     public class PhysicalAddon : Addon
     {
@@ -187,24 +185,11 @@ namespace ChiseDrive.Units
 
         public float SpinRate { get; set; }
         public float SpinAcceleration { get; set; }
-        public float Spin { get; private set; }
-        public float Angle { get; private set; }
-
-        public override void Update(Time elapsed)
-        {
-            Spin += MathHelper.Clamp(SpinRate - Spin, -SpinAcceleration * elapsed, SpinAcceleration * elapsed);
-            Angle = Helper.Radianize(Angle + Spin * elapsed);
-        }
     }
 
     public class AccentLight : Addon
     {
-        public AccentLight(PointLight light, AttachmentPoint point) : base(point)
-        {
-            Light = light;
-        }
-
-        public PointLight Light { get; private set; }
+        public AccentLight(PointLight light, AttachmentPoint point) : base(point) { }
     }
 
     public abstract class System
@@ -521,8 +506,6 @@ namespace ChiseDrive.Units
         {
             if (amount <= 0f)
                 return;
-            if (!IsAlive)
-                health = 0f;
             dead = false;
             health = Math.Min(1f, health + amount / MaxHealth);
         }
@@ -548,8 +531,6 @@ namespace ChiseDrive.Units
                 Locomotion.Update(elapsed);
             foreach (System system in Systems)
                 system.Update(elapsed);
-            foreach (Addon addon in Addons)
-                addon.Update(elapsed);
 
             Velocity = elapsed > 0f ? (Position - lastPosition) / elapsed : Vector3.Zero;
             lastPosition = Position;

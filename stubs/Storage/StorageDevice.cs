@@ -36,7 +36,7 @@ namespace Microsoft.Xna.Framework.Storage
         }
     }
 
-    public sealed class StorageContainer : IDisposable
+    public sealed class StorageContainer
     {
         public StorageContainer(string path)
         {
@@ -44,9 +44,5 @@ namespace Microsoft.Xna.Framework.Storage
         }
 
         public string Path { get; private set; }
-
-        public void Dispose()
-        {
-        }
     }
 }
