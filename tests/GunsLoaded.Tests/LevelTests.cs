@@ -27,6 +27,12 @@ namespace GunsLoaded.Tests
                 Assert.True(GunsLoaded.Score.ShotsTaken > 0 && GunsLoaded.Score.ShotsHit > 0);
                 Assert.True(GunsLoaded.Score.TotalKills > 0);
                 Assert.True(GunsLoaded.Score.CurrentScore > 0);
+
+                game.Hold(120, warp: new Vector2(-1f, 0f));
+                float slowed = Run.Field<Vector3>(game.User(), "screenposition").X;
+                game.Hold(60, warp: new Vector2(-1f, 0f));
+                Assert.True(game.TimeSkew < 0.5f);
+                Assert.True(Run.Field<Vector3>(game.User(), "screenposition").X - slowed < 30f);
             }
         }
 

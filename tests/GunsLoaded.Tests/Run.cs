@@ -57,9 +57,9 @@ namespace GunsLoaded.Tests
             }
         }
 
-        static GamePadState Pad(Buttons buttons = 0, Vector2 left = default, float leftTrigger = 0f, float rightTrigger = 0f)
+        static GamePadState Pad(Buttons buttons = 0, Vector2 left = default, float leftTrigger = 0f, float rightTrigger = 0f, Vector2 right = default)
         {
-            return new GamePadState(new GamePadThumbSticks(left, Vector2.Zero), new GamePadTriggers(leftTrigger, rightTrigger), new GamePadButtons(buttons), new GamePadDPad());
+            return new GamePadState(new GamePadThumbSticks(left, right), new GamePadTriggers(leftTrigger, rightTrigger), new GamePadButtons(buttons), new GamePadDPad());
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace GunsLoaded.Tests
         /// <summary>
         /// Holds the stick and triggers for the given frames.
         /// </summary>
-        public static void Hold(this GunsLoaded game, int frames, Vector2 stick = default, float leftTrigger = 0f, float rightTrigger = 0f)
+        public static void Hold(this GunsLoaded game, int frames, Vector2 stick = default, float leftTrigger = 0f, float rightTrigger = 0f, Vector2 warp = default)
         {
-            pad = Pad(0, stick, leftTrigger, rightTrigger);
+            pad = Pad(0, stick, leftTrigger, rightTrigger, warp);
             game.Step(frames);
             pad = Pad();
         }
