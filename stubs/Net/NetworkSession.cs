@@ -35,9 +35,8 @@ namespace Microsoft.Xna.Framework.Net
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
         public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
 
-        NetworkSession(bool isHost)
+        NetworkSession()
         {
-            IsHost = isHost;
             localGamer = new LocalNetworkGamer(this);
             remoteGamer = new NetworkGamer(this, "Remote", false);
             LocalGamers = new GamerCollection<LocalNetworkGamer>(new[] { localGamer });
@@ -45,12 +44,9 @@ namespace Microsoft.Xna.Framework.Net
             SessionState = NetworkSessionState.Lobby;
         }
 
-        public bool IsHost { get; private set; }
         public NetworkSessionState SessionState { get; private set; }
         public GamerCollection<LocalNetworkGamer> LocalGamers { get; private set; }
         public GamerCollection<NetworkGamer> RemoteGamers { get; private set; }
-
-        internal NetworkGamer RemoteGamer { get { return remoteGamer; } }
 
         // Settings, read from the environment.
         static IPEndPoint SessionEndPoint()
@@ -95,7 +91,7 @@ namespace Microsoft.Xna.Framework.Net
             Socket socket = Connect(availableSession.EndPoint, JoinRequest);
             if (socket == null)
                 throw new InvalidOperationException("The network session is full or no longer available.");
-            NetworkSession session = new NetworkSession(false);
+            NetworkSession session = new NetworkSession();
             session.StartPeer(socket);
             return session;
         }
@@ -114,7 +110,7 @@ namespace Microsoft.Xna.Framework.Net
                 socket.Dispose();
                 throw;
             }
-            NetworkSession session = new NetworkSession(true);
+            NetworkSession session = new NetworkSession();
             session.listener = socket;
             new Thread(session.AcceptLoop) { IsBackground = true, Name = "NetworkSession accept" }.Start();
             return session;
