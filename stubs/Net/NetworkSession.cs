@@ -48,6 +48,8 @@ namespace Microsoft.Xna.Framework.Net
         public GamerCollection<LocalNetworkGamer> LocalGamers { get; private set; }
         public GamerCollection<NetworkGamer> RemoteGamers { get; private set; }
 
+        internal NetworkGamer RemoteGamer { get { return remoteGamer; } }
+
         // Settings, read from the environment.
         static IPEndPoint SessionEndPoint()
         {
