@@ -62,6 +62,19 @@ namespace GunsLoaded.Tests
         }
 
         [Fact]
+        public void ABouncingFighterRepathsWithoutMovingTheScreenEdge()
+        {
+            using (GunsLoaded game = Run.StartLoneWolf())
+            {
+                Vector3 screen = Run.Field<Vector3>(game.User(), "screenposition");
+                Fighter mudraker = Run.Field<Fighter[]>(game.User(), "mudraker")[0];
+                mudraker.Spawn(screen + new Vector3(300, 50, 0), Vector3.Left, Fighter.FlightPattern.Bounce);
+                game.Step(1);
+                Assert.Equal(Fighter.ScreenPosition.X + 350f, Run.Field<Vector2>(typeof(Fighter), "ScreenCorner2").X);
+            }
+        }
+
+        [Fact]
         public void BombersAndLaserTurretsWeakenOnceOnScreen()
         {
             using (GunsLoaded game = Run.StartLoneWolf())
