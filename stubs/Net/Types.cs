@@ -44,8 +44,13 @@ namespace Microsoft.Xna.Framework.Net
         internal IPEndPoint EndPoint { get; private set; }
     }
 
-    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>
+    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
     {
         internal AvailableNetworkSessionCollection(IList<AvailableNetworkSession> list) : base(list) { }
+
+        /// <summary>
+        /// The found sessions hold nothing open here: a session is joined by its address alone.
+        /// </summary>
+        public void Dispose() { }
     }
 }

@@ -141,6 +141,22 @@ namespace GunsLoaded.Tests
         }
 
         [Fact]
+        public void AnAssignedTableOfAnotherLengthIsBroughtBackToFullSize()
+        {
+            Leaderboard board = new Leaderboard("Test", false);
+            board.SaveData = Enumerable.Repeat(Leaderboard.StoreableElement.Empty, Leaderboard.MaxList + 5).ToArray();
+            board.SetScore(new Leaderboard.StoreableElement("Ace") { score1 = 10 });
+            Assert.Equal(Leaderboard.MaxList, board.SaveData.Length);
+            Assert.Equal("Ace", board.SaveData[0].name);
+
+            board.SaveData = new Leaderboard.StoreableElement[10];
+            board.SetScore(new Leaderboard.StoreableElement("Ace") { score1 = 20 });
+            Assert.Equal(Leaderboard.MaxList, board.SaveData.Length);
+            Assert.Equal(Leaderboard.MaxList, board.ScratchData.Length);
+            board.ClearList();
+        }
+
+        [Fact]
         public void TheTableSurvivesAWriteAndReadButADamagedOrOldSeasonFileIsDeleted()
         {
             StorageDevice device = new StorageDevice(Run.NewFolder());

@@ -36,8 +36,13 @@ namespace GunsLoaded.Tests
             sharer.Update(new GameTime(total, frame));
         }
 
+        static bool Ranked(Leaderboard table, string name)
+        {
+            return table.SaveData.Take(Leaderboard.MaxList - 1).Any(r => r.name == name);
+        }
+
         [Fact]
-        public void TwoConsolesSwapTheirTablesAndMergeTheOthersRows()
+        public void TwoConsolesSwapTheirTablesAndMergeTheOthersRowsButNotAnUnrankedPilot()
         {
             UseFreePort();
             using (GunsLoaded game = Run.Start(gamertag: "Alpha"))
@@ -46,12 +51,13 @@ namespace GunsLoaded.Tests
                 alpha.SetPlayerScore(new Leaderboard.StoreableElement("Alpha") { score1 = 5000 });
                 Leaderboard bravo = new Leaderboard(GunsLoaded.Title, false);
                 bravo.SetPlayerScore(new Leaderboard.StoreableElement("Bravo") { score2 = 7000 });
+                alpha.PlayerIndex("Charlie");
                 NetworkSharing a = Sharer(game, alpha), b = Sharer(game, bravo);
                 NetworkSharing.StartDownload();
 
                 TimeSpan total = TimeSpan.Zero;
                 DateTime end = DateTime.Now.AddSeconds(60);
-                while (DateTime.Now < end && !(alpha.PlayerIndex("Bravo") < 2000 && bravo.PlayerIndex("Alpha") < 2000))
+                while (DateTime.Now < end && !(Ranked(alpha, "Bravo") && Ranked(bravo, "Alpha")))
                 {
                     Frame(game, a, ref total);
                     Frame(game, b, ref total);

@@ -270,10 +270,10 @@ namespace GunsLoaded.UserInterface
 
             while (scratchIndex < scratchData.Length && stepCounter > 0)
             {
-                // The local row is taken while local rows remain and either the import is used up
-                // or the local Composite is at least the import's, so ties put the local row
-                // first.
-                if (localIndex < SaveData.Length && ((importIndex >= import.SaveData.Length) || SaveData[localIndex].Composite >= import.SaveData[importIndex].Composite))//Copy Local to Scratch
+                // The local row is taken while ranked local rows remain (the reserved last row is
+                // not one) and either the import is used up or the local Composite is at least the
+                // import's, so ties put the local row first.
+                if (localIndex < SaveData.Length - 1 && ((importIndex >= import.SaveData.Length) || SaveData[localIndex].Composite >= import.SaveData[importIndex].Composite))//Copy Local to Scratch
                 {
                     //Local Elements that have not been added may seem empty, but if they are in the list, then importIndex will bend backwards to check them with the imported data.
                     //By removing those elements, we avoid duplicates.
@@ -303,7 +303,7 @@ namespace GunsLoaded.UserInterface
                 }
 
                 //This should increment till it hits a non-empty element, or cap outside the loop.
-                while (localIndex < SaveData.Length && SaveData[localIndex] == StoreableElement.Empty) localIndex++;
+                while (localIndex < SaveData.Length - 1 && SaveData[localIndex] == StoreableElement.Empty) localIndex++;
                 while (importIndex < import.SaveData.Length && import.SaveData[importIndex] == StoreableElement.Empty) importIndex++;
 
                 // Each step uses up one scratch position, so the merge always ends after MaxList
@@ -349,8 +349,9 @@ namespace GunsLoaded.UserInterface
         }
 
         /// <summary>
-        /// If a differently sized array was assigned, the old rows are copied to the front of the
-        /// Empty-filled scratch buffer and the two buffers are swapped.
+        /// If a differently sized array was assigned, the old rows that fit are copied to the front
+        /// of the Empty-filled scratch buffer, which becomes the table, and a new scratch buffer of
+        /// MaxList rows takes its place.
         /// </summary>
         private void ResizeExistingData()
         {
@@ -362,14 +363,13 @@ namespace GunsLoaded.UserInterface
                     scratchData[x] = StoreableElement.Empty;
                 }
 
-                for (x = 0; x < SaveData.Length; x++)
+                for (x = 0; x < SaveData.Length && x < MaxList; x++)
                 {
                     scratchData[x] = SaveData[x];
                 }
 
-                var temp = SaveData;
                 SaveData = scratchData;
-                scratchData = temp;
+                scratchData = new StoreableElement[MaxList];
             }
         }
 

@@ -133,7 +133,7 @@ namespace GunsLoaded.UserInterface
                 {
                     if (NetworkResult.IsCompleted)
                     {
-                        AvailableNetworkSessionCollection availableSessions = NetworkSession.EndFind(result);
+                        using (AvailableNetworkSessionCollection availableSessions = NetworkSession.EndFind(result))
                         if (availableSessions != null)
                         {
                             if (availableSessions.Count > 0)
@@ -239,7 +239,8 @@ namespace GunsLoaded.UserInterface
                                     packet.score2 = packetReader.ReadInt32();
                                     packet.score3 = packetReader.ReadInt32();
 
-                                    Incoming.AppendScore(packet);
+                                    if (incomingStep < Leaderboard.MaxList - 1)
+                                        Incoming.AppendScore(packet);
 
                                     incomingStep++;
                                     --amount;
