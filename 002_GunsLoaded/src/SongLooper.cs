@@ -38,6 +38,8 @@ namespace GunsLoaded
 			{
 				if (song == null || !song.IsPlaying)
 				{
+					if (this.song != null)
+						this.song.Dispose();
 					this.song = this.sounds.GetCue(this.cuestring);
 					this.song.Play();
 				}

@@ -380,7 +380,7 @@ namespace GunsLoaded.GunsUnits
             //Transform velocity based on Position and map change
             rotation += RotationSpeed* (float)elapsed;
 
-            Helper.Radianize(rotation);
+            Helper.Radianize(ref rotation);
             // FlipDirection takes priority. It first turns the spin axis about half a turn around
             // Left, FlipAxis turns it about a quarter turn instead, and with neither the spin is
             // around Forward alone.

@@ -75,7 +75,7 @@ namespace GunsLoaded.UserInterface
         {
             this.follow = follow;
 
-            rotation = Helper.RotateToFaceQuaternion(follow.Position, Vector3.Forward, Vector3.Up);
+            rotation = Helper.RotateToFaceQuaternion(follow.Position, follow.Position + Vector3.Forward, Vector3.Up);
 
             Update(Time.Zero);
         }

@@ -123,6 +123,7 @@ namespace GunsLoaded.UserInterface
                         backdrop.Center = new Vector2(640, 350);
                         backdrop.Color = BackDropColor;
                         backdrop.Layer = 1;
+                        ScreenComponents.Add(backdrop);
 
                         Buttons.Add(resume);
                         Buttons.Add(quit);
