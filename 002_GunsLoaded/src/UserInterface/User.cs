@@ -316,7 +316,7 @@ namespace GunsLoaded.UserInterface
 						if (ship.Unit.IsDead || !controlFreeze.IsZero)
 							break;
 						
-						ship.FireSecondary(); break;
+						ship.FireSecondary(); ship.FireSecondary(); break;
 						
 					case "FireOneMissile":
 
