@@ -493,7 +493,7 @@ namespace GunsLoaded.GunsUnits
 				case FlightPattern.Bounce:
 					if (flightRepath.AutoTrigger(elapsed))
 					{
-						targetposition.X = ScreenCorner2.X - Helper.Randomf * 200f + 25f;
+						targetposition.X = ScreenCorner2.X - (Helper.Randomf * 200f + 25f);
 
 						if (Position.Y < 0f)
 						{
