@@ -24,7 +24,7 @@ namespace GunsLoaded.GunsUnits
         {
             berths = new List<Berth>();
 
-            Position = new Microsoft.Xna.Framework.Vector3(0f, 0f, 0f);
+            Position = Vector3.Zero;
             
             Locomotion = new SimpleThrust(this);
             Physics = new BasicPhysics();

@@ -719,12 +719,12 @@ namespace GunsLoaded.UserInterface
                     CloseScreen();
                     if (!ActiveControllerIsValid())
                     {
-                        PendingLevel = "Moon";
+                        PendingLevel = GunsLoaded.Level1;
                         OpenScreen(Screen.GuestScore);
                         SetBackTarget(Screen.LevelSelect);
                     }
                     else
-                        Game.LoadLevel("Moon");
+                        Game.LoadLevel(GunsLoaded.Level1);
                     break;
                 }
                 case Mission2:
@@ -732,12 +732,12 @@ namespace GunsLoaded.UserInterface
                         CloseScreen();
                         if (!ActiveControllerIsValid())
                         {
-                            PendingLevel = "Mercury";
+                            PendingLevel = GunsLoaded.Level2;
                             OpenScreen(Screen.GuestScore);
                             SetBackTarget(Screen.LevelSelect);
                         }
                         else
-                            Game.LoadLevel("Mercury");
+                            Game.LoadLevel(GunsLoaded.Level2);
                         break;
                     }
                 case Mission3:
@@ -745,12 +745,12 @@ namespace GunsLoaded.UserInterface
                         CloseScreen();
                         if (!ActiveControllerIsValid())
                         {
-                            PendingLevel = "Nebula";
+                            PendingLevel = GunsLoaded.Level3;
                             OpenScreen(Screen.GuestScore);
                             SetBackTarget(Screen.LevelSelect);
                         }
                         else
-                            Game.LoadLevel("Nebula");
+                            Game.LoadLevel(GunsLoaded.Level3);
                         break;
                     }
                     case "Continue":
@@ -771,17 +771,17 @@ namespace GunsLoaded.UserInterface
                         Leaderboard.StoreableElement entry = Game.Leaderboard.PlayerScore(GunsLoaded.Score.PlayerName);
                         switch(GunsLoaded.Score.Level)
                         {
-                            case "Moon":
+                            case GunsLoaded.Level1:
                             {
                                 entry.score1 = GunsLoaded.Score.CurrentScore;
                                 break;
                             }
-                            case "Mercury":
+                            case GunsLoaded.Level2:
                             {
                                 entry.score2 = GunsLoaded.Score.CurrentScore;
                                 break;
                             }
-                            case "Nebula":
+                            case GunsLoaded.Level3:
                             {
                                 entry.score3 = GunsLoaded.Score.CurrentScore;
                                 break;
@@ -1110,10 +1110,10 @@ namespace GunsLoaded.UserInterface
         static Time FadeTime = Time.FromFrames(10);
         static MenuInput[] Inputs = new MenuInput[4];
         static float AngleIncrement = 0.006544985f;
-        static float AngleThreshold = 0.7853982f;
+        static float AngleThreshold = MathHelper.PiOver4;
         static float angle = -1.2f;
         static Vector3 CameraPosition = new Vector3(0, 1, 30);
-        static Vector3 CameraFocus = new Vector3(0, 0, 0);
+        static Vector3 CameraFocus = Vector3.Zero;
         static Vector3 ShipPosition = new Vector3(3, -3, 0);
 
         class Button
@@ -1294,9 +1294,9 @@ namespace GunsLoaded.UserInterface
             string GetTitle(int rank)
             {
                 string title;
-                if (rank < 250)
+                if (rank < Leaderboard.TopAce)
                     title = "Top Ace";
-                else if (rank < 500)
+                else if (rank < Leaderboard.Ace)
                     title = "Ace";
                 else if (rank < 2000)
                     title = "Veteran";
@@ -1326,7 +1326,7 @@ namespace GunsLoaded.UserInterface
                         else
                             MyElements[i].Color = TextGuiColor;
 
-                        string rankText = rank == 2001 ? "????" : rank.ToString();
+                        string rankText = rank == Leaderboard.MaxList ? "????" : rank.ToString();
                         MyElements[i].SetValues(rankText, GetTitle(index + i), entry.name, entry.score1.ToString(), entry.score2.ToString(), entry.score3.ToString(), entry.Composite.ToString());
                     }
                     else

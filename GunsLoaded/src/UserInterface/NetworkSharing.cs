@@ -167,9 +167,9 @@ namespace GunsLoaded.UserInterface
         {
             if (session.LocalGamers.Count > 0)
             {
-                if (outgoingStep < 2001)
+                if (outgoingStep < Leaderboard.MaxList)
                 {
-                    int remaining = 2001 - outgoingStep;
+                    int remaining = Leaderboard.MaxList - outgoingStep;
                     int amount = MaxSteps;
                     Helper.Clamp(ref amount, 0, remaining);
 
@@ -186,7 +186,7 @@ namespace GunsLoaded.UserInterface
                         --amount;
 
                     }
-                    if (outgoingStep == 2001)
+                    if (outgoingStep == Leaderboard.MaxList)
                     {
                         stillWriting = false;
                     }
@@ -197,7 +197,7 @@ namespace GunsLoaded.UserInterface
                 {
                     if (!confirmationSent)
                     {
-                        if (incomingStep == 2001)
+                        if (incomingStep == Leaderboard.MaxList)
                         {
                             packetWriter.Write(true);
                             confirmationSent = true;
@@ -225,10 +225,10 @@ namespace GunsLoaded.UserInterface
                     {
                         if (i <= 0)
                         {
-                            if (incomingStep < 2001)
+                            if (incomingStep < Leaderboard.MaxList)
                             {
                                 int amount = packetReader.ReadInt32();
-                                int remaining = 2001 - incomingStep;
+                                int remaining = Leaderboard.MaxList - incomingStep;
                                 Helper.Clamp(ref amount, 0, Math.Min(MaxSteps, remaining));
                                 while (amount > 0)
                                 {
@@ -245,7 +245,7 @@ namespace GunsLoaded.UserInterface
                                     incomingStep++;
                                     --amount;
                                 }
-                                if (incomingStep == 2001)
+                                if (incomingStep == Leaderboard.MaxList)
                                 {
                                     stillReading = false;
                                 }
@@ -314,7 +314,7 @@ namespace GunsLoaded.UserInterface
 
                     if (session.RemoteGamers.Count > 0)
                     {
-                        Status = "Sharing Rating Data ("+(((incomingStep*100))/2001).ToString()+"%)";
+                        Status = "Sharing Rating Data ("+((incomingStep*100)/Leaderboard.MaxList).ToString()+"%)";
                         
                         if(!confirmationSent)
                         {
