@@ -392,9 +392,7 @@ namespace GunsLoaded
             //If the guide is visible and we arent paused, pause.
             if (Microsoft.Xna.Framework.GamerServices.Guide.IsVisible && (GameState != GameState.ShowMenu) && !purchase)
             {
-                {
-                    Pause(true);
-                }
+                Pause(true);
             }
             
             if (looper != null)

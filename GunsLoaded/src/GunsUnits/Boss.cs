@@ -98,7 +98,7 @@ namespace GunsLoaded.GunsUnits
             airframe = new Unit(game, settings);
             airframe.Faction = faction;
 
-            expansions = airframe.Systems.Find(s => { return (s.Name == "ExpansionSystem") ? true : false; }) as ExpansionSystem;
+            expansions = airframe.Systems.Find(s => s.Name == "ExpansionSystem") as ExpansionSystem;
 
             int count = expansions.Addons.Count;
             addons = new Unit[count];
@@ -110,17 +110,17 @@ namespace GunsLoaded.GunsUnits
                 addons[x] = new Unit(game, addsettings[f]);
                 addons[x].Faction = faction;
                 addons[x].ID = airframe.ID;
-                ((addons[x].Body.Mesh as ChiseDrive.Graphics.GameModel)).BoundingHack = settings.UnitModel.Scale;
+                (addons[x].Body.Mesh as GameModel).BoundingHack = settings.UnitModel.Scale;
 
                 // Takes the first weapon system found, in the order bullet, laser, cannon,
                 // missile.
-                weapons[x] = addons[x].Systems.Find(s => { return (s.Name == "BulletSystem") ? true : false; }) as WeaponSystem;
+                weapons[x] = addons[x].Systems.Find(s => s.Name == "BulletSystem") as WeaponSystem;
                 if (weapons[x] == null)
-                    weapons[x] = addons[x].Systems.Find(s => { return (s.Name == "LaserSystem") ? true : false; }) as WeaponSystem;
+                    weapons[x] = addons[x].Systems.Find(s => s.Name == "LaserSystem") as WeaponSystem;
                 if (weapons[x] == null)
-                    weapons[x] = addons[x].Systems.Find(s => { return (s.Name == "CannonSystem") ? true : false; }) as WeaponSystem;
+                    weapons[x] = addons[x].Systems.Find(s => s.Name == "CannonSystem") as WeaponSystem;
                 if (weapons[x] == null)
-                    weapons[x] = addons[x].Systems.Find(s => { return (s.Name == "MissileSystem") ? true : false; }) as WeaponSystem;
+                    weapons[x] = addons[x].Systems.Find(s => s.Name == "MissileSystem") as WeaponSystem;
 
                 f++;
                 if (f >= addsettings.Length)
@@ -188,7 +188,7 @@ namespace GunsLoaded.GunsUnits
             HealthBar.Scale = new Vector2(2, 2);
             HealthBar.Length = 1000;
             HealthBar.Percent = 1.0f;
-            HealthBar.FadeIn((Time)15f);
+            HealthBar.FadeIn(15f);
 
             
             airframe.TakeHealing(MaxHealth, airframe.ID);
@@ -216,7 +216,7 @@ namespace GunsLoaded.GunsUnits
                 float theta;
 
                 Matrix matrix = expansions.Addons[x].PositionRotation;
-                gunVector = new Vector2(matrix.Up.X, expansions.Addons[x].PositionRotation.Up.Y);
+                gunVector = new Vector2(matrix.Up.X, matrix.Up.Y);
                 gunVector.Normalize();
 
 

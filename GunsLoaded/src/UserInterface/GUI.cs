@@ -45,7 +45,7 @@ namespace GunsLoaded.UserInterface
             content = game.Content;
                         
             mainhud = new Sprite2D(content, "Interface/mainhudbackground");
-            mainhud.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            mainhud.FadeIn(GUIFadeSpeed);
             mainhud.Center = new Vector2(game.Settings.PreferredWidth / 2.0f, game.Settings.PreferredHeight / 2.0f);
             mainhud.Color = BaseGuiColor;
 
@@ -58,7 +58,7 @@ namespace GunsLoaded.UserInterface
             mainhudrect.Height -= padding * 2;
 
             crosshair = new Sprite2D(content, "Interface/crosshair");
-            crosshair.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            crosshair.FadeIn(GUIFadeSpeed);
             crosshair.Color = BaseGuiColor;
 
             missilebar = new SpriteBar2D(content, "Interface/sidebar", SpriteBar2D.Direction.VERTICAL_UP);
@@ -66,50 +66,50 @@ namespace GunsLoaded.UserInterface
             missilebarlocation = new Vector2(mainhudrect.X + GUIFadeSpeed, mainhudrect.Y + (mainhudrect.Height / 2));
             missilebar.Center = missilebarlocation;
             missilebar.Color = BaseGuiColor;
-            missilebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            missilebar.FadeIn(GUIFadeSpeed);
 
             bulletbar = new SpriteBar2D(content, "Interface/sidebar", SpriteBar2D.Direction.VERTICAL_UP);
             bulletbar.Length = 650;
             bulletbarlocation = new Vector2(mainhudrect.X + mainhudrect.Width - GUIFadeSpeed, mainhudrect.Y + (mainhudrect.Height / 2));
             bulletbar.Center = bulletbarlocation;
             bulletbar.Color = BaseGuiColor;
-            bulletbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            bulletbar.FadeIn(GUIFadeSpeed);
 
             throttlebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.HORIZONTAL_RIGHT);
             throttlebar.Length = 300;
             throttlebarlocation = new Vector2(mainhudrect.X + (mainhudrect.Width / 2), 680);
             throttlebar.Center = throttlebarlocation;
             throttlebar.Color = BaseGuiColor;
-            throttlebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            throttlebar.FadeIn(GUIFadeSpeed);
 
             boostbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.HORIZONTAL_RIGHT);
             boostbar.Length = 300;
             booostbarlocation = new Vector2(mainhudrect.X + (mainhudrect.Width / 2), 40);
             boostbar.Center = booostbarlocation;
             boostbar.Color = BaseGuiColor;
-            boostbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            boostbar.FadeIn(GUIFadeSpeed);
 
             missilelabel = new SpriteLabel2D("Missiles", content, "Fonts/Calibri");
             missilelabel.Vertical = true;
             missilelabel.Center = missilebarlocation;
             missilelabel.Color = TextGuiColor;
-            missilelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            missilelabel.FadeIn(GUIFadeSpeed);
 
             bulletlabel = new SpriteLabel2D("Guns", content, "Fonts/Calibri");
             bulletlabel.Vertical = true;
             bulletlabel.Center = bulletbarlocation;
             bulletlabel.Color = TextGuiColor;
-            bulletlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            bulletlabel.FadeIn(GUIFadeSpeed);
 
             throttlelabel = new SpriteLabel2D("Throttle", content, "Fonts/Calibri");
             throttlelabel.Center = throttlebarlocation;
             throttlelabel.Color = TextGuiColor;
-            throttlelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            throttlelabel.FadeIn(GUIFadeSpeed);
 
             boostlabel = new SpriteLabel2D("Boost", content, "Fonts/Calibri");
             boostlabel.Center = booostbarlocation;
             boostlabel.Color = TextGuiColor;
-            boostlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            boostlabel.FadeIn(GUIFadeSpeed);
         }
 
         public void Dispose()
@@ -135,44 +135,44 @@ namespace GunsLoaded.UserInterface
 
         public void FadeOut()
         {
-            mainhud.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            crosshair.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            mainhud.FadeOut(GUIFadeSpeed);
+            crosshair.FadeOut(GUIFadeSpeed);
 
             foreach (Sprite2D icon in missileicons)
             {
-                icon.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+                icon.FadeOut(GUIFadeSpeed);
             }
 
-            missilebar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            bulletbar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            throttlebar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            boostbar.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            missilebar.FadeOut(GUIFadeSpeed);
+            bulletbar.FadeOut(GUIFadeSpeed);
+            throttlebar.FadeOut(GUIFadeSpeed);
+            boostbar.FadeOut(GUIFadeSpeed);
 
-            missilelabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            bulletlabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            throttlelabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
-            boostlabel.FadeOut((ChiseDrive.Time)GUIFadeSpeed);
+            missilelabel.FadeOut(GUIFadeSpeed);
+            bulletlabel.FadeOut(GUIFadeSpeed);
+            throttlelabel.FadeOut(GUIFadeSpeed);
+            boostlabel.FadeOut(GUIFadeSpeed);
         }
 
         public void FadeIn()
         {
-            mainhud.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            crosshair.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            mainhud.FadeIn(GUIFadeSpeed);
+            crosshair.FadeIn(GUIFadeSpeed);
 
             foreach (Sprite2D icon in missileicons)
             {
-                icon.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+                icon.FadeIn(GUIFadeSpeed);
             }
 
-            missilebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            bulletbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            throttlebar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            boostbar.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            missilebar.FadeIn(GUIFadeSpeed);
+            bulletbar.FadeIn(GUIFadeSpeed);
+            throttlebar.FadeIn(GUIFadeSpeed);
+            boostbar.FadeIn(GUIFadeSpeed);
 
-            missilelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            bulletlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            throttlelabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
-            boostlabel.FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+            missilelabel.FadeIn(GUIFadeSpeed);
+            bulletlabel.FadeIn(GUIFadeSpeed);
+            throttlelabel.FadeIn(GUIFadeSpeed);
+            boostlabel.FadeIn(GUIFadeSpeed);
         }
 
 
@@ -188,7 +188,7 @@ namespace GunsLoaded.UserInterface
                 missileicons[i] = new Sprite2D(content, "Interface/missileicon");
                 missileicons[i].Center = new Vector2(wx, wy - (32 + 79 * i));
                 missileicons[i].Color = DimmedGuiColor;
-                missileicons[i].FadeIn((ChiseDrive.Time)GUIFadeSpeed);
+                missileicons[i].FadeIn(GUIFadeSpeed);
             }
         }
 

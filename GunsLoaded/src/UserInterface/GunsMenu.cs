@@ -20,7 +20,7 @@ namespace GunsLoaded.UserInterface
 
         int selected;
         static ScoreList LeaderboardList;
-        static ChiseDrive.Units.Unit BackgroundShip;
+        static Unit BackgroundShip;
         public static PlayerIndex CurrentController;
         static GunsLoaded Game;
         public Screen BackTarget;
@@ -64,7 +64,7 @@ namespace GunsLoaded.UserInterface
             Inputs[2] = new MenuInput(PlayerIndex.Three);
             Inputs[3] = new MenuInput(PlayerIndex.Four);
             LeaderboardList = new ScoreList(Game);
-            BackgroundShip = new ChiseDrive.Units.Unit(game, game.Content.Load<UnitSettings>("Units/MenuFirebug"));
+            BackgroundShip = new Unit(game, game.Content.Load<UnitSettings>("Units/MenuFirebug"));
         }
 
         List<Button> Buttons = new List<Button>();
@@ -838,7 +838,7 @@ namespace GunsLoaded.UserInterface
                         int index = 0;
                         for (index = 0; index < Game.Leaderboard.SaveData.Length && Game.Leaderboard.SaveData[index] != Leaderboard.StoreableElement.Empty; index++)
                             ;
-                        LeaderboardList.FillList(index - GunsMenu.ScoreList.MaxList, idx);
+                        LeaderboardList.FillList(index - ScoreList.MaxList, idx);
                         break;
                     }
                 case "Page Up":
@@ -862,7 +862,7 @@ namespace GunsLoaded.UserInterface
                 index += diff;
             }
 
-            Helper.Clamp(ref index, 0, Game.Leaderboard.SaveData.Length - GunsMenu.ScoreList.MaxList);
+            Helper.Clamp(ref index, 0, Game.Leaderboard.SaveData.Length - ScoreList.MaxList);
             LeaderboardList.FillList(index, gamer);
         }
 
@@ -886,8 +886,7 @@ namespace GunsLoaded.UserInterface
             if (Gamertag != null)
             {
                 int idx = Game.Leaderboard.PlayerIndex(Gamertag);
-                int gamer = idx;
-                ZoomToScore(idx, gamer);
+                ZoomToScore(idx, idx);
             }
             else
                 ZoomToScore(LeaderboardList.Index);
@@ -1059,7 +1058,7 @@ namespace GunsLoaded.UserInterface
             angle = Helper.Radianize(angle);
 
             BackgroundShip.Position = ShipPosition;
-            BackgroundShip.Rotation = Microsoft.Xna.Framework.Quaternion.CreateFromAxisAngle(Vector3.Up, angle);
+            BackgroundShip.Rotation = Quaternion.CreateFromAxisAngle(Vector3.Up, angle);
             BackgroundShip.ApplyTransform();
             BackgroundShip.Update(elapsed);
 

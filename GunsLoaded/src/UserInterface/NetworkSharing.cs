@@ -38,7 +38,7 @@ namespace GunsLoaded.UserInterface
         public bool createPhase = true;
 
         // handy stuff
-        global::GunsLoaded.GunsLoaded Game = null;
+        GunsLoaded Game = null;
         IAsyncResult NetworkResult = null;
         bool confirmationSent = false, confirmationRecieved = false;
         Cooldown hostingWaitTime = new Cooldown(ChiseDrive.Time.FromSeconds(10));
@@ -49,7 +49,7 @@ namespace GunsLoaded.UserInterface
         PacketReader packetReader = new PacketReader();
 
         int joincount = 4;
-        public NetworkSharing(global::GunsLoaded.GunsLoaded game) : base(game)
+        public NetworkSharing(GunsLoaded game) : base(game)
         {
             Game = game;
         }
@@ -291,7 +291,7 @@ namespace GunsLoaded.UserInterface
             {
                 if (Status == Updating)
                 {
-                    if (!(Game.Leaderboard.HasChanged))
+                    if (!Game.Leaderboard.HasChanged)
                     {
                         Status = Searching;
                     }
@@ -361,7 +361,7 @@ namespace GunsLoaded.UserInterface
                 bool signedin = false;
                 for (int i = 0; i < Gamer.SignedInGamers.Count; ++i)
                 {
-                    if (!(Gamer.SignedInGamers[i] == null))
+                    if (Gamer.SignedInGamers[i] != null)
                     {
                         if (Gamer.SignedInGamers[i].Privileges.AllowOnlineSessions)
                         {
@@ -394,7 +394,7 @@ namespace GunsLoaded.UserInterface
         {
             try
             {
-                if (!(e.Gamer == null))
+                if (e.Gamer != null)
                 {
                     if (!e.Gamer.IsLocal)
                     {

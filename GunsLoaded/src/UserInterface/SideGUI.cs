@@ -47,14 +47,14 @@ namespace GunsLoaded.UserInterface
 
             scorebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
             scorebar.Length = 260;
-            Vector2 location = new Vector2((float)250, (float)80);
+            Vector2 location = new Vector2(250, 80);
             scorebar.Center = location;
             scorebar.Color = BaseGuiColor;
             scorebar.Layer = 0.5f;
 
             healthbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
             healthbar.Length = 260;
-            healthbarlocation = new Vector2((float)510, (float)80);
+            healthbarlocation = new Vector2(510, 80);
             healthbar.Center = healthbarlocation;
             healthbar.Color = BaseGuiColor;
             healthbar.Layer = 0.5f;
@@ -63,14 +63,14 @@ namespace GunsLoaded.UserInterface
             bulletbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
 
             bulletbar.Length = 260;
-            bulletbarlocation = new Vector2((float)770, (float)80);
+            bulletbarlocation = new Vector2(770, 80);
             bulletbar.Center = bulletbarlocation;
             bulletbar.Color = BaseGuiColor;
             bulletbar.Visible = false;
 
             missilebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
             missilebar.Length = 260;
-            missilebarlocation = new Vector2((float)1030, (float)80);
+            missilebarlocation = new Vector2(1030, 80);
             missilebar.Center = missilebarlocation;
             missilebar.Color = BaseGuiColor;
             missilebar.Visible = false;

@@ -113,27 +113,27 @@ namespace GunsLoaded.UserInterface
 			Fighter.PlayerShip = this.ship;
 			
 			this.dragonfly = new Fighter[User.MaxDragonfly];
-			for (int i = 0; (i < User.MaxDragonfly); i = (i + 1)) {
+			for (int i = 0; i < MaxDragonfly; i++) {
 				this.dragonfly[i] = new Fighter(this.Game, this.Game.Content.Load<UnitSettings>("Units/Dragonfly"), this.Enemy);
 			}
 			this.mudraker = new Fighter[User.MaxMudraker];
-			for (int i = 0; (i < User.MaxMudraker); i = (i + 1)) {
+			for (int i = 0; i < MaxMudraker; i++) {
 				this.mudraker[i] = new Fighter(this.Game, this.Game.Content.Load<UnitSettings>("Units/Mudraker"), this.Enemy);
 			}
 			this.bomber = new Fighter[User.MaxBomber];
-			for (int i = 0; (i < User.MaxBomber); i = (i + 1)) {
+			for (int i = 0; i < MaxBomber; i++) {
 				this.bomber[i] = new Fighter(this.Game, this.Game.Content.Load<UnitSettings>("Units/starfire"), this.Enemy);
 			}
 			this.laser = new Fighter[User.MaxLaser];
-			for (int i = 0; (i < User.MaxLaser); i = (i + 1)) {
+			for (int i = 0; i < MaxLaser; i++) {
 				this.laser[i] = new Fighter(this.Game, this.Game.Content.Load<UnitSettings>("Units/laser"), this.Enemy);
 			}
 			this.carrier = new Fighter[User.MaxCarrier];
-			for (int i = 0; (i < User.MaxCarrier); i = (i + 1)) {
+			for (int i = 0; i < MaxCarrier; i++) {
 				this.carrier[i] = new Fighter(this.Game, this.Game.Content.Load<UnitSettings>("Units/carrier"), this.Enemy);
 			}
 			this.cruiser = new Fighter[User.MaxCruiser];
-			for (int i = 0; (i < User.MaxCruiser); i = (i + 1)) {
+			for (int i = 0; i < MaxCruiser; i++) {
 				this.cruiser[i] = new Fighter(this.Game, this.Game.Content.Load<UnitSettings>("Units/gunship"), this.Enemy);
 			}
 			
@@ -601,21 +601,20 @@ namespace GunsLoaded.UserInterface
 			
 			if (LevelDone && levelDoneTimer.IsZero)
 			{
-				GunsLoaded game = Game;
 				if (ship.Unit.IsDead)
-					game.LevelFailed();
+					Game.LevelFailed();
 				else
-					game.LevelSuccess();
+					Game.LevelSuccess();
 				
 				if (cruiserGunship.ActiveState == Boss.State.Dead)
 				{
-					game.Settings.Level2Unlocked = true;
-					((ChiseDrive.Storage.GameFile)game.Settings).TryWrite();
+					Game.Settings.Level2Unlocked = true;
+					Game.Settings.TryWrite();
 				}
 				if (warship.ActiveState == Boss.State.Dead)
 				{
-					game.Settings.Level3Unlocked = true;
-					((ChiseDrive.Storage.GameFile)game.Settings).TryWrite();
+					Game.Settings.Level3Unlocked = true;
+					Game.Settings.TryWrite();
 				}
 				
 				
