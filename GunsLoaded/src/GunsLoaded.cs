@@ -77,7 +77,7 @@ namespace GunsLoaded
         }
 
         /// <summary>
-        /// Leadertboard of top scores
+        /// Leaderboard of top scores
         /// </summary>
         public UserInterface.Leaderboard Leaderboard { get; set; }
 

@@ -123,7 +123,7 @@ namespace ChiseDrive.Graphics
         {
             Right,
             HORIZONTAL_RIGHT = Right,
-            Horizontol = Right,
+            Horizontal = Right,
             VERTICAL_UP,
         }
 

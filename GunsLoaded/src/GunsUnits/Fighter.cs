@@ -570,13 +570,13 @@ namespace GunsLoaded.GunsUnits
 					break;
 
 				case FlightPattern.Capital:
-					SpinDirect directl = airframe.Locomotion as SpinDirect;
-					if (directl != null)
+					SpinDirect direct = airframe.Locomotion as SpinDirect;
+					if (direct != null)
 					{
 						spin -= (0.05f / (airframe.Scale * 4f)) * (float)elapsed;
 
 						Helper.Radianize(ref spin);
-						directl.Spin = spin;
+						direct.Spin = spin;
 					}
 
 					Vector3 movementc = airframe.Position;

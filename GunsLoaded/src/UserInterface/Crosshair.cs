@@ -69,7 +69,7 @@ namespace GunsLoaded.UserInterface
         Vector3 yawpitchroll = Vector3.Zero;
 
         /// <summary>
-        /// intializes the projectionDistance away crosshair
+        /// initializes the projectionDistance away crosshair
         /// </summary>
         public Crosshair(IFollow follow)
         {

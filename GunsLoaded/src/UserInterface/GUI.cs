@@ -30,7 +30,7 @@ namespace GunsLoaded.UserInterface
         SpriteBar2D throttlebar = null;
         Vector2 throttlebarlocation;
         SpriteBar2D boostbar = null;
-        Vector2 booostbarlocation;
+        Vector2 boostbarlocation;
 
         SpriteLabel2D missilelabel = null;
         SpriteLabel2D bulletlabel = null;
@@ -84,8 +84,8 @@ namespace GunsLoaded.UserInterface
 
             boostbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.HORIZONTAL_RIGHT);
             boostbar.Length = 300;
-            booostbarlocation = new Vector2(mainhudrect.X + (mainhudrect.Width / 2), 40);
-            boostbar.Center = booostbarlocation;
+            boostbarlocation = new Vector2(mainhudrect.X + (mainhudrect.Width / 2), 40);
+            boostbar.Center = boostbarlocation;
             boostbar.Color = BaseGuiColor;
             boostbar.FadeIn(GUIFadeSpeed);
 
@@ -107,7 +107,7 @@ namespace GunsLoaded.UserInterface
             throttlelabel.FadeIn(GUIFadeSpeed);
 
             boostlabel = new SpriteLabel2D("Boost", content, "Fonts/Calibri");
-            boostlabel.Center = booostbarlocation;
+            boostlabel.Center = boostbarlocation;
             boostlabel.Color = TextGuiColor;
             boostlabel.FadeIn(GUIFadeSpeed);
         }

@@ -317,7 +317,7 @@ namespace GunsLoaded.UserInterface
             // Finishing swaps the two buffers instead of copying, clears the reserved last row,
             // culls and resizes, writes to storage, and sets the flag that asks the menu to
             // refresh its leaderboard.
-            if (scratchIndex == scratchData.Length)//Finaize the import.
+            if (scratchIndex == scratchData.Length)//Finalize the import.
             {
                 import = null;
                 var temp = SaveData;

@@ -40,7 +40,7 @@ namespace GunsLoaded.UserInterface
         // handy stuff
         GunsLoaded Game = null;
         IAsyncResult NetworkResult = null;
-        bool confirmationSent = false, confirmationRecieved = false;
+        bool confirmationSent = false, confirmationReceived = false;
         Cooldown hostingWaitTime = new Cooldown(ChiseDrive.Time.FromSeconds(10));
         Cooldown joiningWaitTime = new Cooldown(ChiseDrive.Time.FromSeconds(1));
 
@@ -252,9 +252,9 @@ namespace GunsLoaded.UserInterface
                             }
                             else
                             {
-                                if (!confirmationRecieved)
+                                if (!confirmationReceived)
                                 {
-                                    confirmationRecieved = packetReader.ReadBoolean();
+                                    confirmationReceived = packetReader.ReadBoolean();
                                 }
                             }
                         }
@@ -272,7 +272,7 @@ namespace GunsLoaded.UserInterface
             incomingStep = 0;
             outgoingStep= 0;
             confirmationSent = false;
-            confirmationRecieved = false;
+            confirmationReceived = false;
 
             if (session != null)
             {
@@ -320,12 +320,12 @@ namespace GunsLoaded.UserInterface
                         {
                             SendPacket(); // Send Packet
                         }
-                        if (!confirmationRecieved)
+                        if (!confirmationReceived)
                         {
                             ReadPacket(); // ReadPacket
                         }
 
-                        if(confirmationSent&&confirmationRecieved)
+                        if(confirmationSent&&confirmationReceived)
                         {
                             Game.Leaderboard.Import(Incoming);
 
@@ -421,7 +421,7 @@ namespace GunsLoaded.UserInterface
             stillWriting = true;
 
             confirmationSent = false;
-            confirmationRecieved = false;
+            confirmationReceived = false;
         }
 
         /// <summary> 

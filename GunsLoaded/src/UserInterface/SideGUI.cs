@@ -45,14 +45,14 @@ namespace GunsLoaded.UserInterface
         {
             content = game.Content;
 
-            scorebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
+            scorebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontal);
             scorebar.Length = 260;
             Vector2 location = new Vector2(250, 80);
             scorebar.Center = location;
             scorebar.Color = BaseGuiColor;
             scorebar.Layer = 0.5f;
 
-            healthbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
+            healthbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontal);
             healthbar.Length = 260;
             healthbarlocation = new Vector2(510, 80);
             healthbar.Center = healthbarlocation;
@@ -60,7 +60,7 @@ namespace GunsLoaded.UserInterface
             healthbar.Layer = 0.5f;
             healthbar.Visible = false;
 
-            bulletbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
+            bulletbar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontal);
 
             bulletbar.Length = 260;
             bulletbarlocation = new Vector2(770, 80);
@@ -68,7 +68,7 @@ namespace GunsLoaded.UserInterface
             bulletbar.Color = BaseGuiColor;
             bulletbar.Visible = false;
 
-            missilebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontol);
+            missilebar = new SpriteBar2D(content, "Interface/mainbar", SpriteBar2D.Direction.Horizontal);
             missilebar.Length = 260;
             missilebarlocation = new Vector2(1030, 80);
             missilebar.Center = missilebarlocation;

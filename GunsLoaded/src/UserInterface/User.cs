@@ -204,23 +204,23 @@ namespace GunsLoaded.UserInterface
 		{
 			this.ship.Active = false;
 			
-			foreach (Fighter drag in dragonfly) {
-				drag.Active = false;
+			foreach (Fighter fighter in dragonfly) {
+				fighter.Active = false;
 			}
-			foreach (Fighter drag in mudraker) {
-				drag.Active = false;
+			foreach (Fighter fighter in mudraker) {
+				fighter.Active = false;
 			}
-			foreach (Fighter drag in bomber) {
-				drag.Active = false;
+			foreach (Fighter fighter in bomber) {
+				fighter.Active = false;
 			}
-			foreach (Fighter drag in laser) {
-				drag.Active = false;
+			foreach (Fighter fighter in laser) {
+				fighter.Active = false;
 			}
-			foreach (Fighter drag in carrier) {
-				drag.Active = false;
+			foreach (Fighter fighter in carrier) {
+				fighter.Active = false;
 			}
-			foreach (Fighter drag in cruiser) {
-				drag.Active = false;
+			foreach (Fighter fighter in cruiser) {
+				fighter.Active = false;
 			}
 			
 			this.active = false;
@@ -240,23 +240,23 @@ namespace GunsLoaded.UserInterface
 			warship.Dispose();
 			station.Dispose();
 			
-			foreach (Fighter drag in dragonfly) {
-				drag.Dispose();
+			foreach (Fighter fighter in dragonfly) {
+				fighter.Dispose();
 			}
-			foreach (Fighter drag in mudraker) {
-				drag.Dispose();
+			foreach (Fighter fighter in mudraker) {
+				fighter.Dispose();
 			}
-			foreach (Fighter drag in bomber) {
-				drag.Dispose();
+			foreach (Fighter fighter in bomber) {
+				fighter.Dispose();
 			}
-			foreach (Fighter drag in laser) {
-				drag.Dispose();
+			foreach (Fighter fighter in laser) {
+				fighter.Dispose();
 			}
-			foreach (Fighter drag in carrier) {
-				drag.Dispose();
+			foreach (Fighter fighter in carrier) {
+				fighter.Dispose();
 			}
-			foreach (Fighter drag in cruiser) {
-				drag.Dispose();
+			foreach (Fighter fighter in cruiser) {
+				fighter.Dispose();
 			}
 		}
 		
@@ -399,9 +399,9 @@ namespace GunsLoaded.UserInterface
 		
 		public void SpawnAvailable(Fighter[] list, Vector3 spawnPoint, Vector3 facing, Fighter.FlightPattern type)
 		{
-			foreach (Fighter drag in list) {
-				if (!drag.Active) {
-					drag.Spawn(spawnPoint, facing, type);
+			foreach (Fighter fighter in list) {
+				if (!fighter.Active) {
+					fighter.Spawn(spawnPoint, facing, type);
 					break;
 				}
 			}
